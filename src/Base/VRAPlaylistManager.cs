@@ -474,8 +474,8 @@ namespace Modules.VROAModule.Base
 
 		public void RenamePlaylist(VRAPlaylist playlist, string newName)
 		{
-			// The name changes only when a stored file exists. A failed move still renames the
-			// playlist but keeps the old file name.
+			// A stored file is moved to the new name; a failed move keeps the old file name. The
+			// playlist is renamed in every case, stored or not.
 			if (Equals(playlist.PlaylistName, newName)) return;
 
 			if (!string.IsNullOrEmpty(playlist.FileName))
@@ -490,9 +490,9 @@ namespace Modules.VROAModule.Base
 						playlist.FileName = Path.GetFileName(newPath);
 					}
 					catch { }
-					playlist.PlaylistName = newName;
 				}
 			}
+			playlist.PlaylistName = newName;
 		}
 		/// <summary>
 		/// Deletes the playlist.
