@@ -46,13 +46,17 @@ namespace VROAModule.Tests
 		}
 
 		[Fact]
-		public void AnEmptyFolderWarnsThatNoVideoLoads()
+		public void AnEmptyFolderWarnsAndAReloadFindsNewVideos()
 		{
 			var manager = new VRAPlaylistManager(true);
 
 			Assert.Empty(manager.Playlists);
 			Assert.Null(manager.SelectedPlaylist);
 			Assert.Equal(new[] { VRAResources.VRACannotLoadVideos }, Messages);
+
+			Video("a.mp4");
+			manager.Reload();
+			Assert.Equal("Default", manager.SelectedPlaylist.PlaylistName);
 		}
 
 		[Fact]

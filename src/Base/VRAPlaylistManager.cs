@@ -674,8 +674,8 @@ namespace Modules.VROAModule.Base
 		public void Reload()
 		{
 			// The file name and video are saved before clearing, because the Reset event clears
-			// the selection.
-			var fileName = SelectedPlaylist.FileName;
+			// the selection; with no playlist selected, the first one loaded is taken.
+			var fileName = SelectedPlaylist?.FileName;
 			var filePath = SelectedPath;
 
 			Playlists.Clear();

@@ -17,11 +17,9 @@ using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Modules.AudBaseModule.ViewModels;
-using Modules.BaseModule.ViewModels.Aud;
 using Modules.BaseModule.ViewModels.Common;
 using Modules.VROAModule.Base;
 using Modules.VROAModule.Base.Remote;
-using Modules.VROAModule.ViewModels.Base;
 using Modules.VROAModule.ViewModels.Setup;
 using System;
 using System.Collections.Generic;
@@ -323,7 +321,7 @@ namespace Modules.VROAModule.ViewModels {
 
         /// <summary>
         /// The cast of -1 is a marker for "no side given", which falls back to the current Earside.
-        /// Sides other than Left, Right and Both throw an ArgumentException.
+        /// Binaural plays on both sides, like Both; other sides throw an ArgumentException.
         /// </summary>
         protected ScreenSide ScreenFromEarside(Earside earside = (Earside) (-1)) {
             if (earside == (Earside) (-1)) {
@@ -336,6 +334,7 @@ namespace Modules.VROAModule.ViewModels {
                 case Earside.Right:
                     return ScreenSide.Right;
                 case Earside.Both:
+                case Earside.Binaural:
                     return ScreenSide.Both;
             }
             throw new ArgumentException();

@@ -8,16 +8,13 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Common.Interfaces;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Data.Aud.Audiometry;
-using Common.Data.Common;
 using Common.Data.VROA;
-using Common.Data.Aud.Common;
 using Common.Icons;
 using Common.SuiteTools;
 using Common.Localization.Properties;
@@ -31,8 +28,6 @@ using Seldavex.MvvmTools.Helpers.Interfaces;
 using Modules.VROAModule.Base;
 using Modules.VROAModule.Views;
 using Modules.VROAModule.Views.SidePanels;
-using Modules.BaseModule.ViewModels;
-using Modules.BaseModule.ViewModels.Aud;
 using Modules.BaseModule.ViewModels.Common;
 
 namespace Modules.VROAModule.ViewModels

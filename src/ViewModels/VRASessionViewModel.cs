@@ -14,7 +14,6 @@ using Common.SelviTixUiElements.Module.ViewModels.Common;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Helpers.Interfaces;
-using Modules.BaseModule.ViewModels.Aud;
 using Modules.BaseModule.ViewModels.Common;
 
 namespace Modules.VROAModule.ViewModels
@@ -29,6 +28,7 @@ namespace Modules.VROAModule.ViewModels
 
         private readonly ISession m_session;
         private readonly AudSettings m_audSettings;
+        private readonly TestId m_testId;
 
         private bool m_isShown;
         private Color? m_overrideColor;
@@ -45,6 +45,7 @@ namespace Modules.VROAModule.ViewModels
         {
             m_session = session;
             m_audSettings = audSettings;
+            m_testId = testId;
 
             // The session holds one entry per test; a missing entry for this test leaves the curve
             // list empty rather than failing.
@@ -57,9 +58,9 @@ namespace Modules.VROAModule.ViewModels
                 }
             }
 
-            // The log command exists only for playlist sessions when a viewer callback was given;
-            // otherwise ViewLogCommand stays null.
-            if (testId ==  TestId.PlaylistTest && viewLog != null)
+            // The log command exists only for playlist and VROA sessions when a viewer callback was
+            // given; otherwise ViewLogCommand stays null.
+            if ((testId ==  TestId.PlaylistTest || testId == TestId.VROA) && viewLog != null)
             {
                 ViewLogCommand = new ManualCommand(() =>
                 {
@@ -81,10 +82,9 @@ namespace Modules.VROAModule.ViewModels
             if (agrs.Action == NotifyCollectionChangedAction.Reset)
             {
                 m_curves.Clear();
-                // Rebuilds from the playlist test entry whatever test the constructor used, and
-                // always in gray, so any OverrideColor set earlier is not applied to the new
-                // curves.
-                IEnumerable<AudiometryCurveData> audiometry = (IEnumerable<AudiometryCurveData>)m_session.FirstOrDefault(n => n.TestId ==  TestId.PlaylistTest);
+                // Rebuilds from the entry of the test the constructor used, and always in gray, so
+                // any OverrideColor set earlier is not applied to the new curves.
+                IEnumerable<AudiometryCurveData> audiometry = (IEnumerable<AudiometryCurveData>)m_session.FirstOrDefault(n => n.TestId ==  m_testId);
                 if (audiometry != null)
                 {
                     foreach (AudiometryCurveData curve in audiometry)

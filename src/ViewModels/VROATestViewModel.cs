@@ -11,16 +11,12 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using Common.Data;
 using Common.Data.Aud.Audiometry;
-using Common.Data.Aud.EnvQMonitoring;
-using Common.Data.Common;
-using Common.Data.Helpers;
 using Common.Data.VROA;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Localization.Properties;
-using Common.SelviTixUiElements.Module.ViewModels.Aud.ComputerSpeakerCalibration;
 using Common.SelviTixUiElements.Module.ViewModels.Common;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
@@ -28,6 +24,7 @@ using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Commands;
 using Modules.BaseModule.ViewModels.Common;
 using Modules.VROA.VROAWrapper;
+using Modules.VROAModule.Base;
 using Modules.VROAModule.Views.SidePanels;
 using Common.Icons;
 using Modules.VROAModule.Views;
@@ -36,7 +33,6 @@ using System.Timers;
 
 using Common.Interfaces.Core.Aud;
 using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.Audiogram;
-using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.AudiometryOutputs;
 
 using Region = Common.Localization.Properties.VRAResources;
 
@@ -806,7 +802,7 @@ namespace Modules.VROAModule.ViewModels
             }
             else
             {
-                RemoteServer?.ShowReward(ScreenFromEarside(Earside.PlaySound), Path.GetFileName(PlaylistManager.SelectedPath.LocalPath), VROASettings.RewardLength);
+                RemoteServer?.ShowReward(ScreenFromEarside(), Path.GetFileName(PlaylistManager.SelectedPath.LocalPath), VROASettings.RewardLength);
             }
         }
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading;
 using Seldavex.MvvmTools.Collections.Interfaces;
 
 namespace Seldavex.MvvmTools.Collections.Interfaces
@@ -72,6 +73,122 @@ namespace Seldavex.MvvmTools.Collections
 		protected override void OnPropertyChanged(PropertyChangedEventArgs e)
 		{
 			if (!m_suppressNotifications) base.OnPropertyChanged(e);
+		}
+	}
+
+	/// <summary>
+	/// An observable collection that may be changed from any thread: its changes are reported on
+	/// the thread that made it.
+	/// </summary>
+	public class AsyncObservableCollection<T> : ObservableCollection<T>
+	{
+		private readonly SynchronizationContext m_context = SynchronizationContext.Current;
+
+		protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+		{
+			if (m_context == null || SynchronizationContext.Current == m_context) base.OnCollectionChanged(e);
+			else m_context.Send(state => base.OnCollectionChanged(e), null);
+		}
+
+		protected override void OnPropertyChanged(PropertyChangedEventArgs e)
+		{
+			if (m_context == null || SynchronizationContext.Current == m_context) base.OnPropertyChanged(e);
+			else m_context.Send(state => base.OnPropertyChanged(e), null);
+		}
+	}
+
+	/// <summary>
+	/// Follows a source collection, holding each source item converted.
+	/// </summary>
+	public class ConverterObservableCollection<TSource, T> : ObservableCollection<T>
+	{
+		private readonly Func<TSource, T> m_converter;
+		private readonly bool m_disposeItems;
+		private IObservableCollection<TSource> m_source;
+
+		/// <param name="disposeItems">Disposes the converted items that leave the collection.</param>
+		public ConverterObservableCollection(IObservableCollection<TSource> source, Func<TSource, T> converter, bool disposeItems)
+		{
+			m_converter = converter;
+			m_disposeItems = disposeItems;
+			BaseObservableCollection = source;
+		}
+
+		/// <summary>
+		/// The source followed; setting another one converts its items anew.
+		/// </summary>
+		public IObservableCollection<TSource> BaseObservableCollection
+		{
+			get => m_source;
+			set
+			{
+				if (m_source != null) m_source.CollectionChanged -= OnSourceChanged;
+				m_source = value;
+				if (m_source != null) m_source.CollectionChanged += OnSourceChanged;
+				Rebuild();
+			}
+		}
+
+		private void OnSourceChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			switch (e.Action)
+			{
+				case NotifyCollectionChangedAction.Add:
+					for (var i = 0; i < e.NewItems.Count; i++) Insert(e.NewStartingIndex + i, m_converter((TSource)e.NewItems[i]));
+					break;
+				case NotifyCollectionChangedAction.Remove:
+					for (var i = 0; i < e.OldItems.Count; i++) RemoveConvertedAt(e.OldStartingIndex);
+					break;
+				case NotifyCollectionChangedAction.Replace:
+					RemoveConvertedAt(e.NewStartingIndex);
+					Insert(e.NewStartingIndex, m_converter((TSource)e.NewItems[0]));
+					break;
+				case NotifyCollectionChangedAction.Move:
+					Move(e.OldStartingIndex, e.NewStartingIndex);
+					break;
+				default:
+					Rebuild();
+					break;
+			}
+		}
+
+		private void RemoveConvertedAt(int index)
+		{
+			var item = this[index];
+			RemoveAt(index);
+			if (m_disposeItems) (item as IDisposable)?.Dispose();
+		}
+
+		private void Rebuild()
+		{
+			while (Count > 0) RemoveConvertedAt(Count - 1);
+			if (m_source == null) return;
+			foreach (var item in m_source.ToList()) Add(m_converter(item));
+		}
+	}
+
+	/// <summary>
+	/// Follows a source collection, holding the items that pass the filter.
+	/// </summary>
+	public class FilteredObservableCollection<T> : ObservableCollection<T>
+	{
+		private readonly IObservableCollection<T> m_source;
+		private readonly Func<T, bool> m_filter;
+
+		public FilteredObservableCollection(IObservableCollection<T> source, Func<T, bool> filter)
+		{
+			m_source = source;
+			m_filter = filter;
+			m_source.CollectionChanged += (sender, args) => Rebuild();
+			Rebuild();
+		}
+
+		private void Rebuild()
+		{
+			SuppressNotifications();
+			Clear();
+			AddRange(m_source.Where(m_filter));
+			SuppressNotifications(false);
 		}
 	}
 }

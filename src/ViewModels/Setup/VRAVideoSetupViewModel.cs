@@ -53,7 +53,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         {
             // The details dialog receives the shared list so it can work with the existing
             // entries.
-            VRAVideoDetailsViewModel newDetail = new VRAVideoDetailsViewModel(m_playlistManager, RewardVideos);
+            VRAVideoDetailsViewModel newDetail = new VRAVideoDetailsViewModel(m_playlistManager, RewardVideos, null);
             if (SuiteProps.Dialog.ShowDialog(newDetail).IsOK())
             {
                 // Only a confirmed dialog selects the new video; a cancelled one leaves the

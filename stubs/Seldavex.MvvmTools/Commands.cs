@@ -1,0 +1,82 @@
+// Stand-in for the suite's MVVM toolkit (Seldavex.MvvmTools): commands.
+using System;
+using System.Windows.Input;
+
+namespace Seldavex.MvvmTools.Commands
+{
+	/// <summary>
+	/// A command whose can-execute state is asked again when Update is called.
+	/// </summary>
+	public class ManualCommand : ICommand
+	{
+		private readonly Action<object> m_execute;
+		private readonly Func<object, bool> m_canExecute;
+
+		public ManualCommand(Action execute, Func<bool> canExecute = null)
+			: this(parameter => execute(), canExecute == null ? (Func<object, bool>)null : parameter => canExecute())
+		{
+		}
+
+		protected ManualCommand(Action<object> execute, Func<object, bool> canExecute)
+		{
+			m_execute = execute;
+			m_canExecute = canExecute;
+		}
+
+		public event EventHandler CanExecuteChanged;
+
+		public bool CanExecute(object parameter) => m_canExecute?.Invoke(parameter) ?? true;
+
+		public void Execute(object parameter)
+		{
+			if (CanExecute(parameter)) m_execute(parameter);
+		}
+
+		/// <summary>
+		/// Tells the bound controls to ask CanExecute again.
+		/// </summary>
+		public void Update() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+	}
+
+	/// <summary>
+	/// A command that WPF asks again whenever the input changes.
+	/// </summary>
+	public class Command : ManualCommand, ICommand
+	{
+		public Command(Action execute, Func<bool> canExecute = null) : base(execute, canExecute)
+		{
+		}
+
+		protected Command(Action<object> execute, Func<object, bool> canExecute) : base(execute, canExecute)
+		{
+		}
+
+		event EventHandler ICommand.CanExecuteChanged
+		{
+			add => CommandManager.RequerySuggested += value;
+			remove => CommandManager.RequerySuggested -= value;
+		}
+	}
+
+	/// <summary>
+	/// A manual command that takes a parameter of type T.
+	/// </summary>
+	public class GenericManualCommand<T> : ManualCommand
+	{
+		public GenericManualCommand(Action<T> execute, Func<T, bool> canExecute = null)
+			: base(parameter => execute((T)parameter), canExecute == null ? (Func<object, bool>)null : parameter => canExecute((T)parameter))
+		{
+		}
+	}
+
+	/// <summary>
+	/// A command that takes a parameter of type T.
+	/// </summary>
+	public class GenericCommand<T> : Command
+	{
+		public GenericCommand(Action<T> execute, Func<T, bool> canExecute = null)
+			: base(parameter => execute((T)parameter), canExecute == null ? (Func<object, bool>)null : parameter => canExecute((T)parameter))
+		{
+		}
+	}
+}
