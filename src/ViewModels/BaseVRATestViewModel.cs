@@ -431,11 +431,11 @@ namespace Modules.VROAModule.ViewModels {
                     SuiteProps.WarningMessageBox(VRAResources.VRAScreensNotAssigned);
                     return;                    
                 }
-                // The video view models are rebuilt on each start. Screens that are assigned but
-                // unavailable still get a view model, because the list filters only on IsAssigned.
+                // The video view models are rebuilt on each start, for the screens that are both
+                // assigned and available; a screen that is not connected has no area to cover.
                 m_rewardVideoViewModels.Clear();
                 foreach (var screen in ScreenSettings.Screens) {
-                    if (screen.IsAssigned()) {
+                    if (screen.IsAssigned() && screen.IsAvailable) {
                         // StopVRA is passed as a callback, so the reward video can end the whole
                         // test.
                         m_rewardVideoViewModels.Add(new RewardVideoViewModel(screen, StopVRA, PlaylistManager) { ForceSoftwareRendering = ScreenSettings.ForceSoftwareRendering });
