@@ -30,6 +30,9 @@ namespace VROAModule.Tests
 			Assert.Same(playlist, manager.SelectedPlaylist);
 			Assert.Equal(new Uri(a), manager.SelectedPath);
 			Assert.Empty(Messages);
+
+			playlist.RewardVideos.RemoveAt(0);
+			Assert.True(playlist.IsDirty);
 		}
 
 		[Fact]
@@ -91,6 +94,7 @@ namespace VROAModule.Tests
 			manager.RenamePlaylist(added, "Renamed");
 
 			Assert.Equal("New", stored.PlaylistName);
+			Assert.True(stored.IsDirty);
 			Assert.Equal("New.vrapl", stored.FileName);
 			Assert.False(File.Exists(Path.Combine(Folder, "Old.vrapl")));
 			Assert.True(File.Exists(Path.Combine(Folder, "New.vrapl")));

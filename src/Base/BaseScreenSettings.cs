@@ -1,3 +1,5 @@
+using Common.Config.Attributes;
+using Common.Localization.Properties;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
@@ -25,6 +27,8 @@ namespace Modules.VROAModule.Base
 		/// <summary>
 		/// Draws the video windows without the graphics card, for cards that fail to show video.
 		/// </summary>
+		[Group(nameof(Resources.VROATestSettings))]
+		[Label(nameof(VRAResources.VRAForceSoftwareRendering), typeof(VRAResources))]
 		public bool ForceSoftwareRendering
 		{
 			get => m_forceSoftwareRendering;

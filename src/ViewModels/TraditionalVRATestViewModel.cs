@@ -650,7 +650,7 @@ namespace Modules.VROAModule.ViewModels
                 if (availableScreens.Any(s => s.ScreenSide == ScreenSide.Center))
                     m_availableScreens.Add(new ScreenInformation(ScreenSide.Center, "Center Screen"));
                 if (availableScreens.Any(s => s.ScreenSide == ScreenSide.All))
-                    m_availableScreens.Add(new ScreenInformation(ScreenSide.Center, "All Screens"));
+                    m_availableScreens.Add(new ScreenInformation(ScreenSide.All, "All Screens"));
                 // An All Screens entry is added only when more than one screen is offered.
                 if (m_availableScreens.Count > 1)
                 {

@@ -398,7 +398,7 @@ namespace Modules.VROAModule.ViewModels
                         break;
                     }
                 case VROAEventType.Unknown:
-                    SuiteProps.WarningMessageBox($"Resources.Unknown");
+                    SuiteProps.WarningMessageBox(Resources.Unknown);
                     break;
             }
 

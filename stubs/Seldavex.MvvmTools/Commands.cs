@@ -1,5 +1,6 @@
 // Stand-in for the suite's MVVM toolkit (Seldavex.MvvmTools): commands.
 using System;
+using System.Threading;
 using System.Windows.Input;
 
 namespace Seldavex.MvvmTools.Commands
@@ -11,6 +12,7 @@ namespace Seldavex.MvvmTools.Commands
 	{
 		private readonly Action<object> m_execute;
 		private readonly Func<object, bool> m_canExecute;
+		private readonly SynchronizationContext m_context = SynchronizationContext.Current;
 
 		public ManualCommand(Action execute, Func<bool> canExecute = null)
 			: this(parameter => execute(), canExecute == null ? (Func<object, bool>)null : parameter => canExecute())
@@ -33,9 +35,13 @@ namespace Seldavex.MvvmTools.Commands
 		}
 
 		/// <summary>
-		/// Tells the bound controls to ask CanExecute again.
+		/// Tells the bound controls to ask CanExecute again, on the thread that made the command.
 		/// </summary>
-		public void Update() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+		public void Update()
+		{
+			if (m_context == null || SynchronizationContext.Current == m_context) CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+			else m_context.Post(state => CanExecuteChanged?.Invoke(this, EventArgs.Empty), null);
+		}
 	}
 
 	/// <summary>

@@ -48,9 +48,9 @@ namespace Modules.VROAModule.ViewModels.Setup
         public SettingsPageViewModel ScreenSettingsPage { get; }
 
         /// <summary>
-        /// The sides that a screen can be given.
+        /// The sides that a screen can be given; a screen given All shows every reward.
         /// </summary>
-        public IEnumerable<ScreenSide> ScreenSides { get; } = new[] { ScreenSide.None, ScreenSide.Left, ScreenSide.Right, ScreenSide.Center };
+        public IEnumerable<ScreenSide> ScreenSides { get; } = new[] { ScreenSide.None, ScreenSide.Left, ScreenSide.Right, ScreenSide.Center, ScreenSide.All };
 
         /// <summary>
         /// True while the VROA test is selected, which alone talks to the VROA application.

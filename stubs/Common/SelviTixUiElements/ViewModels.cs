@@ -124,11 +124,10 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Common
 	}
 
 	/// <summary>
-	/// The user's own signals; the stand-in has none.
+	/// The user's own signals; the stand-in has none to offer.
 	/// </summary>
 	public class CustomSignalManager
 	{
-		public IList<string> CustomSignals { get; } = new List<string>();
 	}
 }
 

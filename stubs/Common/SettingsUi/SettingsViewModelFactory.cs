@@ -36,7 +36,7 @@ namespace Common.SettingsUi.ViewModels
 	}
 
 	/// <summary>
-	/// A page with an editor for each shown setting, under its group's heading.
+	/// A page with an editor for each shown setting of a plain type, under its group's heading.
 	/// </summary>
 	public class SettingsPageViewModel : BaseViewModel, ISetup
 	{
@@ -54,7 +54,8 @@ namespace Common.SettingsUi.ViewModels
 		{
 			var page = new StackPanel { DataContext = Settings, Margin = new Thickness(8) };
 			var shown = Settings.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
-				.Where(p => p.CanRead && p.CanWrite && p.GetCustomAttribute<DoNotShowAttribute>() == null);
+				.Where(p => p.CanRead && p.CanWrite && p.GetCustomAttribute<DoNotShowAttribute>() == null
+					&& (p.PropertyType.IsPrimitive || p.PropertyType.IsEnum || p.PropertyType == typeof(string)));
 			foreach (var group in shown.GroupBy(p => p.GetCustomAttribute<GroupAttribute>()?.Name ?? ""))
 			{
 				page.Children.Add(new TextBlock { Text = SettingsViewModelFactory.GetText(group.Key), FontWeight = FontWeights.Bold, Margin = new Thickness(0, 8, 0, 4) });

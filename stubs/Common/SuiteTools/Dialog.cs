@@ -48,6 +48,7 @@ namespace Common.SuiteTools
 			var button = new FrameworkElementFactory(typeof(Button));
 			button.SetBinding(ContentControl.ContentProperty, new Binding(nameof(DialogButton.Text)));
 			button.SetBinding(Button.IsDefaultProperty, new Binding(nameof(DialogButton.IsDefault)));
+			button.SetBinding(Button.IsCancelProperty, new Binding(nameof(DialogButton.IsCancel)));
 			button.SetValue(Button.CommandProperty, viewModel.ButtonCommand);
 			button.SetBinding(Button.CommandParameterProperty, new Binding());
 			button.SetValue(FrameworkElement.MarginProperty, new Thickness(4));
