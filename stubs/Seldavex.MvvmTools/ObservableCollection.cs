@@ -84,16 +84,14 @@ namespace Seldavex.MvvmTools.Collections
 	{
 		private readonly SynchronizationContext m_context = SynchronizationContext.Current;
 
-		protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
-		{
-			if (m_context == null || SynchronizationContext.Current == m_context) base.OnCollectionChanged(e);
-			else m_context.Send(state => base.OnCollectionChanged(e), null);
-		}
+		protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e) => OnOwnThread(() => base.OnCollectionChanged(e));
 
-		protected override void OnPropertyChanged(PropertyChangedEventArgs e)
+		protected override void OnPropertyChanged(PropertyChangedEventArgs e) => OnOwnThread(() => base.OnPropertyChanged(e));
+
+		private void OnOwnThread(Action report)
 		{
-			if (m_context == null || SynchronizationContext.Current == m_context) base.OnPropertyChanged(e);
-			else m_context.Send(state => base.OnPropertyChanged(e), null);
+			if (m_context == null || SynchronizationContext.Current == m_context) report();
+			else m_context.Send(state => report(), null);
 		}
 	}
 
