@@ -110,8 +110,6 @@ namespace Modules.AudBaseModule.ViewModels
 			IsActive = true;
 			CreateSidePanels();
 			UpdateDataSet(null);
-			StartStopCommand.Update();
-			TestCommand.Update();
 			DeletePointCommand.Update();
 		}
 
@@ -119,8 +117,6 @@ namespace Modules.AudBaseModule.ViewModels
 		{
 			Stop();
 			IsActive = false;
-			StartStopCommand.Update();
-			TestCommand.Update();
 		}
 
 		/// <summary>
