@@ -13,6 +13,7 @@ namespace Seldavex.MvvmTools.Commands
 		private readonly Action<object> m_execute;
 		private readonly Func<object, bool> m_canExecute;
 		private readonly SynchronizationContext m_context = SynchronizationContext.Current;
+		private readonly Thread m_thread = Thread.CurrentThread;
 
 		public ManualCommand(Action execute, Func<bool> canExecute = null)
 			: this(parameter => execute(), canExecute == null ? (Func<object, bool>)null : parameter => canExecute())
@@ -39,7 +40,7 @@ namespace Seldavex.MvvmTools.Commands
 		/// </summary>
 		public void Update()
 		{
-			if (m_context == null || SynchronizationContext.Current == m_context) CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+			if (m_context == null || Thread.CurrentThread == m_thread) CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 			else m_context.Post(state => CanExecuteChanged?.Invoke(this, EventArgs.Empty), null);
 		}
 	}

@@ -83,6 +83,7 @@ namespace Seldavex.MvvmTools.Collections
 	public class AsyncObservableCollection<T> : ObservableCollection<T>
 	{
 		private readonly SynchronizationContext m_context = SynchronizationContext.Current;
+		private readonly Thread m_thread = Thread.CurrentThread;
 
 		protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e) => OnOwnThread(() => base.OnCollectionChanged(e));
 
@@ -90,7 +91,7 @@ namespace Seldavex.MvvmTools.Collections
 
 		private void OnOwnThread(Action report)
 		{
-			if (m_context == null || SynchronizationContext.Current == m_context) report();
+			if (m_context == null || Thread.CurrentThread == m_thread) report();
 			else m_context.Send(state => report(), null);
 		}
 	}
