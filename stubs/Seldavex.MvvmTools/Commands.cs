@@ -66,24 +66,45 @@ namespace Seldavex.MvvmTools.Commands
 	}
 
 	/// <summary>
-	/// A manual command that takes a parameter of type T.
+	/// A manual command that takes a parameter of type T, and cannot execute without one. WPF does
+	/// not ask a command again when only its parameter changes, so the controls also ask it again
+	/// whenever the input changes.
 	/// </summary>
-	public class GenericManualCommand<T> : ManualCommand
+	public class GenericManualCommand<T> : ManualCommand, ICommand
 	{
 		public GenericManualCommand(Action<T> execute, Func<T, bool> canExecute = null)
-			: base(parameter => execute((T)parameter), canExecute == null ? (Func<object, bool>)null : parameter => canExecute((T)parameter))
+			: base(parameter => execute((T)parameter), GenericCommand<T>.WithParameter(canExecute))
 		{
+		}
+
+		event EventHandler ICommand.CanExecuteChanged
+		{
+			add
+			{
+				CanExecuteChanged += value;
+				CommandManager.RequerySuggested += value;
+			}
+			remove
+			{
+				CanExecuteChanged -= value;
+				CommandManager.RequerySuggested -= value;
+			}
 		}
 	}
 
 	/// <summary>
-	/// A command that takes a parameter of type T.
+	/// A command that takes a parameter of type T, and cannot execute without one.
 	/// </summary>
 	public class GenericCommand<T> : Command
 	{
 		public GenericCommand(Action<T> execute, Func<T, bool> canExecute = null)
-			: base(parameter => execute((T)parameter), canExecute == null ? (Func<object, bool>)null : parameter => canExecute((T)parameter))
+			: base(parameter => execute((T)parameter), WithParameter(canExecute))
 		{
 		}
+
+		/// <summary>
+		/// True for a parameter of type T that canExecute, when given, accepts.
+		/// </summary>
+		internal static Func<object, bool> WithParameter(Func<T, bool> canExecute) => parameter => parameter is T value && (canExecute?.Invoke(value) ?? true);
 	}
 }

@@ -39,12 +39,14 @@ namespace WDM
 		public bool IsRunning { get; private set; }
 
 		/// <summary>
-		/// Opens the named camera into the host window.
+		/// Opens the named camera into the host window; the camera is valid until it is closed, or
+		/// until an open fails.
 		/// </summary>
 		public bool Open(string cameraName, string format, WdmHwndHost host, string companyName, string dataKey)
 		{
-			CameraName = cameraName;
-			return !string.IsNullOrEmpty(cameraName) && host != null;
+			var opened = !string.IsNullOrEmpty(cameraName) && host != null;
+			CameraName = opened ? cameraName : null;
+			return opened;
 		}
 
 		public bool IsValid() => CameraName != null;
