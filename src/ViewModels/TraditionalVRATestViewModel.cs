@@ -60,8 +60,6 @@ namespace Modules.VROAModule.ViewModels
             CreateMaskingSignalsViewModel(CustomSignalType.WB);
 
             UpdateScreenButtons();
-            VROASettings.PropertyChanged                                      += OnVROASettingsPropertyChanged;
-            VRACommonSettings.PropertyChanged                                 += OnVROASettingsPropertyChanged;
         }
 
         protected override void CreateSidePanels()
@@ -91,6 +89,10 @@ namespace Modules.VROAModule.ViewModels
         {
             if (IsActive)
                 return;
+
+            // The settings reach the test while it is active; Deactivate detaches them again.
+            VROASettings.PropertyChanged                                      += OnVROASettingsPropertyChanged;
+            VRACommonSettings.PropertyChanged                                 += OnVROASettingsPropertyChanged;
 
             // The audiometer interface is fetched again when the hardware has been swapped since
             // the last activation, so commands never go to an old device.
@@ -726,9 +728,9 @@ namespace Modules.VROAModule.ViewModels
             // again only by the next PresentReward.
             m_rewardLengthTimer.Stop();
             StopVideo();
-            // After the video is stopped the playlist advances only if it has videos; an empty
-            // playlist keeps the current selection.
-            if (!PlaylistManager.SelectedPlaylist.RewardVideos.Any())
+            // After the video is stopped the playlist advances only if it has videos; a missing or
+            // empty playlist keeps the current selection.
+            if (PlaylistManager.SelectedPlaylist?.RewardVideos.Any() != true)
                 return;
             NextReward();
         }

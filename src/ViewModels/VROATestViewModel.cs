@@ -61,9 +61,6 @@ namespace Modules.VROAModule.ViewModels
             m_vroaWrapper = new Modules.VROA.VROAWrapper.VROAWrapper();
             ClearLogCommand = new Command(() => { (TestLog)?.Clear(); });
 
-            VROASettings.PropertyChanged += OnVROASettingsPropertyChanged;
-            VRACommonSettings.PropertyChanged += OnVROASettingsPropertyChanged;
-
             m_portNumber = VRACommonSettings.PortNumber;
         }
 
@@ -89,8 +86,8 @@ namespace Modules.VROAModule.ViewModels
 
             if (setupShown == false)
             {
-                // The connection is rebuilt only when the port changed in setup and the module is
-                // active; otherwise the next NALVROASetup call opens it with the new port.
+                // A connection still open when the port changed in setup is closed, so that
+                // NALVROASetup below opens it on the new port, with its handlers and settings.
                 if (m_portNumber != VRACommonSettings.PortNumber)
                 {
                     m_portNumber = VRACommonSettings.PortNumber;
@@ -98,15 +95,16 @@ namespace Modules.VROAModule.ViewModels
                     if (IsActive)
                     {
                         m_vroaWrapper.Close();
-
-                        if (m_vroaWrapper.Open(Configuration.MainWindowHandle, m_portNumber) == false)
-                        {
-                            SuiteProps.MessageBox(VRAResources.VRACannotConnectToApp, Resources.Error, MessageBoxButton.OK);
-                        }
                     }
                 }
 
                 PlaylistManager.Load();
+                // Setup detached the playlist handler; it is attached once again while active.
+                PlaylistManager.PropertyChanged -= OnVRAPlaylistManagerPropertyChanged;
+                if (IsActive)
+                {
+                    PlaylistManager.PropertyChanged += OnVRAPlaylistManagerPropertyChanged;
+                }
 
                 NALVROASetup();
 
@@ -120,6 +118,8 @@ namespace Modules.VROAModule.ViewModels
                     IsDeviceConnected = false;
                     SubscribeVRAEvents(false);
                     m_vroaWrapper.Close();
+                    // Detached first, so that the reset does not reconnect through ResetWrapper.
+                    PlaylistManager.PropertyChanged -= OnVRAPlaylistManagerPropertyChanged;
                     PlaylistManager.Reset();
                 }
             }
@@ -131,6 +131,11 @@ namespace Modules.VROAModule.ViewModels
             {
                 return;
             }
+
+            // The settings reach the test while it is active; Deactivate detaches them again.
+            VROASettings.PropertyChanged += OnVROASettingsPropertyChanged;
+            VRACommonSettings.PropertyChanged += OnVROASettingsPropertyChanged;
+
             // The configured reward length is the default until the external application sends its
             // own duration with a reward.
             m_rewardLength = VROASettings.RewardLength;
@@ -208,8 +213,7 @@ namespace Modules.VROAModule.ViewModels
 
             StopVRA();
 
-            // These handlers were attached in the constructor, so after deactivation the settings
-            // no longer reach this view model.
+            // These handlers were attached in Activate, so each activation attaches them once.
             VROASettings.PropertyChanged -= OnVROASettingsPropertyChanged;
             VRACommonSettings.PropertyChanged -= OnVROASettingsPropertyChanged;
 
@@ -477,13 +481,12 @@ namespace Modules.VROAModule.ViewModels
             }
 
             PlaylistManager.Select(rewardId);
+            m_rewardLength = msDuration / 1000;
 
             // Local presentation plays the video on this computer and stops it after the reward
             // length; otherwise the remote screen shows the reward for the same length.
             if (VRACommonSettings.IsLocalPresentation)
             {
-                m_rewardLength = msDuration / 1000;
-
                 m_rewardLengthTimer.Stop();
 
                 Application.Current.Dispatcher.Invoke(() =>
@@ -802,7 +805,7 @@ namespace Modules.VROAModule.ViewModels
             }
             else
             {
-                RemoteServer?.ShowReward(ScreenFromEarside(), Path.GetFileName(PlaylistManager.SelectedPath.LocalPath), VROASettings.RewardLength);
+                RemoteServer?.ShowReward(ScreenFromEarside(Earside.PlaySound), Path.GetFileName(PlaylistManager.SelectedPath.LocalPath), VROASettings.RewardLength);
             }
         }
 

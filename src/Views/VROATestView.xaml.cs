@@ -13,6 +13,9 @@ namespace Modules.VROAModule.Views
         {
             InitializeComponent();
             DataContext = viewModel;
+            // A context menu stands outside the view's tree, so it gets the view model itself and
+            // the "dB..." button can open it before any right-click.
+            LevelMenu.DataContext = viewModel;
         }
     }
 }

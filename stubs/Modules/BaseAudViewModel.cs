@@ -289,7 +289,8 @@ namespace Modules.AudBaseModule.ViewModels
 			Children.Add(page);
 
 			Focusable = true;
-			KeyDown += OnKeyDown;
+			PreviewKeyDown += OnKeyDown;
+			PreviewKeyUp += OnKeyUp;
 		}
 
 		private static DataTemplate ActionTemplate()
@@ -302,14 +303,13 @@ namespace Modules.AudBaseModule.ViewModels
 		}
 
 		/// <summary>
-		/// The suite's keys: space tests, Enter is the child's response, Escape stops, L R C A
-		/// reward on the left, right, center or all screens, S stops the reward, arrows change the
-		/// frequency, H and N record heard and not heard, Delete deletes the point.
+		/// The suite's keys, taken before the focused control (but a text box) gets them: space
+		/// tests, Enter is the child's response, Escape stops, L R C A reward on the left, right,
+		/// center or all screens, S stops the reward, arrows change the frequency, H and N record
+		/// heard and not heard, Delete deletes the point.
 		/// </summary>
 		private void OnKeyDown(object sender, KeyEventArgs e)
 		{
-			var test = (DataContext as BaseAudViewModel)?.SelectedTest;
-			if (test == null || !test.IsActive || e.OriginalSource is TextBox) return;
 			Commands? command = null;
 			switch (e.Key)
 			{
@@ -328,7 +328,22 @@ namespace Modules.AudBaseModule.ViewModels
 				case Key.N: command = Commands.ForwardRecord; break;
 				case Key.Delete: command = Commands.DeleteData; break;
 			}
-			if (command != null) e.Handled = test.CommandExecuter(command.Value);
+			Execute(e, command);
+		}
+
+		/// <summary>
+		/// Releasing space releases the test button.
+		/// </summary>
+		private void OnKeyUp(object sender, KeyEventArgs e)
+		{
+			Execute(e, e.Key == Key.Space ? Commands.ReverseInterrupt : (Commands?)null);
+		}
+
+		private void Execute(KeyEventArgs e, Commands? command)
+		{
+			var test = (DataContext as BaseAudViewModel)?.SelectedTest;
+			if (command == null || test == null || !test.IsActive || e.OriginalSource is TextBox) return;
+			e.Handled = test.CommandExecuter(command.Value);
 		}
 
 		private class InvertedVisibility : IValueConverter

@@ -114,13 +114,10 @@ namespace Modules.BaseModule.ViewModels.Common
 		{
 			Icon = icon;
 			View = view;
-			CanHide = canHide;
 		}
 
 		public object Icon { get; }
 
 		public FrameworkElement View { get; }
-
-		public bool CanHide { get; }
 	}
 }

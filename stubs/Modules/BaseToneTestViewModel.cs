@@ -103,11 +103,12 @@ namespace Modules.AudBaseModule.ViewModels
 		}
 
 		/// <summary>
-		/// Makes the side panels and takes the current session's data.
+		/// Makes the side panels, takes the current session's data and follows the tone.
 		/// </summary>
 		public virtual void Activate(bool loadDefault = true)
 		{
 			IsActive = true;
+			if (SignalChannel != null) SignalChannel.PropertyChanged += OnSignalChannelPropertyChanged;
 			CreateSidePanels();
 			UpdateDataSet(null);
 			DeletePointCommand.Update();
@@ -116,6 +117,7 @@ namespace Modules.AudBaseModule.ViewModels
 		public virtual void Deactivate(bool resetTest)
 		{
 			Stop();
+			if (SignalChannel != null) SignalChannel.PropertyChanged -= OnSignalChannelPropertyChanged;
 			IsActive = false;
 		}
 
@@ -613,6 +615,16 @@ namespace Modules.AudBaseModule.ViewModels
 		{
 			if (args.PropertyName == nameof(OutputsViewModel.SelectedOutputViewModel) && IsActive)
 				UpdateOutputType(OutputType);
+		}
+
+		/// <summary>
+		/// The tone's state follows the signal channel, which the tests also switch themselves.
+		/// </summary>
+		private void OnSignalChannelPropertyChanged(object sender, PropertyChangedEventArgs args)
+		{
+			if (args.PropertyName != nameof(AudioChannel.IsSignalPresented) || m_isSignalPresented == SignalChannel.IsSignalPresented) return;
+			m_isSignalPresented = SignalChannel.IsSignalPresented;
+			OnPropertyChanged(nameof(IsSignalPresented));
 		}
 
 		/// <summary>

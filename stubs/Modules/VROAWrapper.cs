@@ -1,6 +1,6 @@
 // Stand-in for the external VROA application and its wrapper (Modules.VROA.VROAWrapper), another
-// program. The stand-in connects nowhere: it keeps what the module sets on it, and raises the
-// application's events when a caller asks it to.
+// program. The stand-in connects nowhere: it keeps what the module sets on it, and no application
+// raises its events.
 using System;
 
 namespace Modules.VROA.VROAWrapper
@@ -67,6 +67,8 @@ namespace Modules.VROA.VROAWrapper
 
 	public class VROAWrapper
 	{
+		// The application's events: the module handles them; no application raises them here.
+#pragma warning disable CS0067
 		public event VROAEventHandler VROAEvent;
 
 		public event VROAPresentStimulusHandler VROAPresentStimulus;
@@ -76,17 +78,9 @@ namespace Modules.VROA.VROAWrapper
 		public event VROAPresentReward2MonitorsHandler VROAPresentReward2Monitors;
 
 		public event VROASaveResultsHandler VROASaveResults;
-
-		/// <summary>
-		/// The wrapper opened last, for a caller that plays the application.
-		/// </summary>
-		public static VROAWrapper LastOpened { get; private set; }
+#pragma warning restore CS0067
 
 		public bool IsOpen { get; private set; }
-
-		public IntPtr WindowHandle { get; private set; }
-
-		public ushort Port { get; private set; }
 
 		public int[] MaxTestLevels { get; set; }
 
@@ -101,21 +95,11 @@ namespace Modules.VROA.VROAWrapper
 		public bool PatientStatus { get; set; }
 
 		/// <summary>
-		/// How many times the application was asked to save its results, and to quit its test.
-		/// </summary>
-		public int SaveResultsCount { get; private set; }
-
-		public int QuitTestCount { get; private set; }
-
-		/// <summary>
-		/// Waits for the application on the port; the application's Connected event follows.
+		/// Waits for the application on the port; no application connects to the stand-in.
 		/// </summary>
 		public bool Open(IntPtr windowHandle, ushort port)
 		{
-			WindowHandle = windowHandle;
-			Port = port;
 			IsOpen = true;
-			LastOpened = this;
 			return true;
 		}
 
@@ -124,19 +108,18 @@ namespace Modules.VROA.VROAWrapper
 			IsOpen = false;
 		}
 
-		public void SaveResults() => SaveResultsCount++;
+		/// <summary>
+		/// Asks the application to save its results; there is none to ask.
+		/// </summary>
+		public void SaveResults()
+		{
+		}
 
-		public void QuitTest() => QuitTestCount++;
-
-		public int RaiseEvent(VROAEventType eventType, int param = 0) => VROAEvent?.Invoke(eventType, param) ?? 0;
-
-		public void RaiseStimulus(VROAStimulusType stimulusType, int ear, int frequency, int level, int msDuration) =>
-			VROAPresentStimulus?.Invoke(stimulusType, ear, frequency, level, msDuration);
-
-		public void RaiseReward(int rewardId, int msDuration) => VROAPresentReward?.Invoke(rewardId, msDuration);
-
-		public void RaiseReward2Monitors(int rewardId, int msDuration, int screenSide) => VROAPresentReward2Monitors?.Invoke(rewardId, msDuration, screenSide);
-
-		public void RaiseSaveResults(int[] leftThresholds, int[] rightThresholds, string log) => VROASaveResults?.Invoke(leftThresholds, rightThresholds, log);
+		/// <summary>
+		/// Asks the application to quit its test; there is none to ask.
+		/// </summary>
+		public void QuitTest()
+		{
+		}
 	}
 }

@@ -1,5 +1,5 @@
-// Stand-in for the camera (WDM), a device: it opens the camera named, starts and stops it, captures
-// to a file and reports its status when a caller asks it to. It shows no picture.
+// Stand-in for the camera (WDM), a device: it opens the camera named, starts and stops it and
+// captures to a file. It shows no picture and reports no status.
 using System;
 using System.IO;
 using System.Windows.Controls;
@@ -32,7 +32,10 @@ namespace WDM
 
 		private FileStream m_capture;
 
+		// The camera driver's status reports; the stand-in has no driver to report.
+#pragma warning disable CS0067
 		public event StatusHandler EStatusEvent;
+#pragma warning restore CS0067
 
 		public string CameraName { get; private set; }
 
@@ -89,7 +92,6 @@ namespace WDM
 			m_capture = null;
 		}
 
-		public void RaiseStatus(Status status, string text) => EStatusEvent?.Invoke(this, status, text);
 	}
 
 	/// <summary>

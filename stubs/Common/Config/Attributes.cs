@@ -73,51 +73,37 @@ namespace Common.Config.Attributes
 	}
 
 	/// <summary>
-	/// The values offered come from a static member of a type in a given assembly.
+	/// The values offered come from a static member of a type in a given assembly. The settings
+	/// page offers an enum's own values first, so the stand-in's page never asks the resolver.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Property)]
 	public class AvailableValuesResolverAttribute : Attribute
 	{
 		public AvailableValuesResolverAttribute(string memberName, string typeName, string assemblyName)
 		{
-			MemberName = memberName;
-			TypeName = typeName;
-			AssemblyName = assemblyName;
 		}
-
-		public string MemberName { get; }
-
-		public string TypeName { get; }
-
-		public string AssemblyName { get; }
 	}
 
 	/// <summary>
-	/// Who may change the setting.
+	/// Who may change the setting; the stand-in's settings page lets everyone.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Property)]
 	public class AccessLevelAttribute : Attribute
 	{
-		public AccessLevelAttribute(AccessLevel level) => Level = level;
-
-		public AccessLevel Level { get; }
+		public AccessLevelAttribute(AccessLevel level)
+		{
+		}
 	}
 
 	/// <summary>
 	/// The editor used on the settings page, with its arguments (minimum, maximum, step, ... for a
-	/// step view).
+	/// step view); the stand-in's settings page has one editor a type.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Property)]
 	public class ViewAttribute : Attribute
 	{
 		public ViewAttribute(ViewType viewType, params object[] arguments)
 		{
-			ViewType = viewType;
-			Arguments = arguments;
 		}
-
-		public ViewType ViewType { get; }
-
-		public object[] Arguments { get; }
 	}
 }

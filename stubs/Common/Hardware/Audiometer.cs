@@ -117,15 +117,6 @@ namespace Common.Hardware
 		public void RegisterCallback(InputType inputType, Action<InputType, double> callback) => m_callbacks.Add(Tuple.Create(inputType, callback));
 
 		public void UnRegisterCallbacks() => m_callbacks.Clear();
-
-		/// <summary>
-		/// Reports a level measured at an input.
-		/// </summary>
-		public void Report(InputType inputType, double level)
-		{
-			foreach (var callback in m_callbacks.ToArray())
-				if (callback.Item1 == inputType) callback.Item2(inputType, level);
-		}
 	}
 
 	public class PatientResponse : PropertyChangeHelper, IPatientResponse

@@ -103,7 +103,10 @@ namespace Common.Interfaces.Enums
 		Binaural = 2,
 		Both = 3,
 		AllOpaque = 4,
-		PlaySound = 5
+		/// <summary>
+		/// No side given: a sound for no ear in particular.
+		/// </summary>
+		PlaySound = -1
 	}
 
 	public static class EarsideExtensions

@@ -30,17 +30,11 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Common
 		{
 			DeleteCommand = deleteCommand;
 			CopyToOppositeCommand = copyToOppositeCommand;
-			EditCommand = editCommand;
-			ShowCommand = showCommand;
 		}
 
 		public ICommand DeleteCommand { get; }
 
 		public ICommand CopyToOppositeCommand { get; }
-
-		public ICommand EditCommand { get; }
-
-		public ICommand ShowCommand { get; }
 	}
 
 	/// <summary>
@@ -199,15 +193,9 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.Audiogram
 		public AudiogramGraphViewModel(Earside earside, IAudiometryTestModel model, IAudiometryDataViewModel dataViewModel, IAudiometryStoreViewModel storeViewModel)
 		{
 			Earside = earside;
-			Model = model;
-			StoreViewModel = storeViewModel;
 		}
 
 		public Earside Earside { get; }
-
-		public IAudiometryTestModel Model { get; }
-
-		public IAudiometryStoreViewModel StoreViewModel { get; }
 
 		public bool UseMaskingCursor { get; set; }
 

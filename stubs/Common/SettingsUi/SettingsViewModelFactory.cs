@@ -81,8 +81,7 @@ namespace Common.SettingsUi.ViewModels
 				return check;
 			}
 			var values = property.GetCustomAttribute<AvailableValuesListAttribute>()?.Values
-				?? (property.PropertyType.IsEnum ? Enum.GetValues(property.PropertyType) : null)
-				?? ResolvedValues(property.GetCustomAttribute<AvailableValuesResolverAttribute>());
+				?? (property.PropertyType.IsEnum ? Enum.GetValues(property.PropertyType) : null);
 			if (values != null)
 			{
 				var combo = new ComboBox { ItemsSource = values };
@@ -94,11 +93,5 @@ namespace Common.SettingsUi.ViewModels
 			return text;
 		}
 
-		private static IEnumerable ResolvedValues(AvailableValuesResolverAttribute resolver)
-		{
-			if (resolver == null) return null;
-			var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(resolver.TypeName)).FirstOrDefault(t => t != null);
-			return type?.GetProperty(resolver.MemberName, BindingFlags.Public | BindingFlags.Static)?.GetValue(null) as IEnumerable;
-		}
 	}
 }
