@@ -1,7 +1,6 @@
 // Stand-in for the suite's generic settings page (Common.SettingsUi): a page that shows a settings
 // object's properties by their attributes.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
