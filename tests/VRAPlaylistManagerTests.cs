@@ -121,6 +121,11 @@ namespace VROAModule.Tests
 			File.Delete(Path.Combine(Folder, second.FileName));
 			Assert.Throws<FileNotFoundException>(() => manager.DeletePlaylist(second));
 			Assert.Contains(second, manager.Playlists);
+
+			var added = new VRAPlaylist { PlaylistName = "Three" };
+			manager.SavePlaylist(added);
+			manager.DeletePlaylist(added);
+			Assert.False(File.Exists(Path.Combine(Folder, "Three.vrapl")));
 		}
 
 		[Fact]
@@ -147,6 +152,21 @@ namespace VROAModule.Tests
 
 			Assert.False(VRAPlaylistManager.AddReward(new RewardVideoDTO { RewardVideoName = "None", RewardVideoPathUri = new Uri(Path.Combine(outside, "none.mp4")) }));
 			Assert.Single(Messages);
+		}
+
+		[Fact]
+		public void RewardTitlesAreSavedToAndLoadedFromTheGivenFolder()
+		{
+			var other = Path.Combine(Path.GetTempPath(), "vra-other-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(other);
+			var video = Video("clip.mp4", folder: other);
+
+			VRAPlaylistManager.SaveRewardTitles(new[] { new RewardVideoDTO { RewardVideoName = "Clip", RewardVideoPathUri = new Uri(video) } }, other);
+
+			Assert.Equal("Clip", File.ReadAllText(video + ".txt"));
+			var loaded = Assert.Single(VRAPlaylistManager.LoadRewardTitles(other, true));
+			Assert.Equal(new Uri(video), loaded.RewardVideoPathUri);
+			Assert.Equal(8, loaded.FileSize);
 		}
 
 		[Fact]

@@ -264,10 +264,10 @@ namespace Modules.VROAModule.Base
 			FileHelper.CreateDirectory(dir, false);
 			// Runs before the loop so that RewardVideoPath holds a bare file name and each .txt
 			// file is written beside its video.
-			SimplifyVideoPaths(rewards);
+			SimplifyVideoPaths(rewards, dir);
 
 			foreach (var r in rewards)
-				SaveRewardName(r);
+				SaveRewardName(r, dir);
 		}
 
 		private static void ConvertRewardTitles()
@@ -334,7 +334,7 @@ namespace Modules.VROAModule.Base
 
 			// Convert paths from names to URIs
 
-			ExpandVideoPaths(videos, RewardsFolderPath);
+			ExpandVideoPaths(videos, dir);
 
 			if (useFileSize)
 			{
@@ -465,7 +465,7 @@ namespace Modules.VROAModule.Base
 			// later does not change it unless RenamePlaylist is used.
 			if (string.IsNullOrEmpty(playlist.FileName))
 			{
-				playlist.FileName = FileHelper.GetSafeFileName(playlist.PlaylistName, false);
+				playlist.FileName = FileHelper.GetSafeFileName(playlist.PlaylistName, false) + PlaylistFileExtension;
 			}
 
 			/// Save it to the rewards folder (client or server mode)
