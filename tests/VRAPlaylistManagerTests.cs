@@ -167,6 +167,10 @@ namespace VROAModule.Tests
 			var loaded = Assert.Single(VRAPlaylistManager.LoadRewardTitles(other, true));
 			Assert.Equal(new Uri(video), loaded.RewardVideoPathUri);
 			Assert.Equal(8, loaded.FileSize);
+
+			File.Delete(video + ".txt");
+			File.WriteAllText(Path.Combine(other, "RewardTitles.json"), "[{'RewardVideoName':'Old clip','RewardVideoPath':'clip.mp4'}]");
+			Assert.Equal("Old clip", VRAPlaylistManager.LoadRewardTitles(other).Single().RewardVideoName);
 		}
 
 		[Fact]

@@ -270,13 +270,13 @@ namespace Modules.VROAModule.Base
 				SaveRewardName(r, dir);
 		}
 
-		private static void ConvertRewardTitles()
+		private static void ConvertRewardTitles(string dir)
 		{
 			var rewards = new List<RewardVideoDTO>();
-			// Reads the older single-file title list, if one exists, and rewrites it as one .txt
-			// file per video.
-			if (JsonTools.Load(rewards, Path.Combine(RewardsFolderPath, "RewardTitles.json")))
-				SaveRewardTitles(rewards);
+			// Reads the older single-file title list in the folder, if one exists, and rewrites it
+			// as one .txt file per video.
+			if (JsonTools.Load(rewards, Path.Combine(dir, "RewardTitles.json")))
+				SaveRewardTitles(rewards, dir);
 		}
 
 		/// <summary>
@@ -300,7 +300,7 @@ namespace Modules.VROAModule.Base
 			// Convert legacy format if needed
 
 			if (!Directory.EnumerateFiles(dir, "*.txt").Any())
-				ConvertRewardTitles();
+				ConvertRewardTitles(dir);
 
 			foreach (var vf in Directory.EnumerateFiles(dir, "*.mp4"))
 			{
