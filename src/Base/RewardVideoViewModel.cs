@@ -95,9 +95,8 @@ namespace Modules.VROAModule.Base
 
 		protected override FrameworkElement GenerateView()
 		{
-			// This builds a second window separate from RewardVideo; the source handler only
-			// updates RewardVideo.
-			return new VROARewardVideoWindow(this);
+			// The view is the window that the source handler and the play calls update.
+			return RewardVideo;
 		}
 	}
 }

@@ -264,8 +264,9 @@ namespace Modules.VROAModule.ViewModels {
                 m_inputGain[index] = value;
                 m_inputGainUpdater[index].Value = value;
                 OnPropertyChanged();
-                // InputGainSingle shares slot 0, so the single view is notified as well.
-                if (index == 0) {
+                // InputGainSingle shares the slot of the signal side, so the single view is notified
+                // as well when this is that slot.
+                if (index == EffectiveSignalChannelSide.Index()) {
                     OnPropertyChanged("InputGainSingle");
                 }
             }
@@ -282,8 +283,8 @@ namespace Modules.VROAModule.ViewModels {
                 m_inputGain[index] = value;
                 m_inputGainUpdater[index].Value = value;
                 OnPropertyChanged();
-                // InputGainSingle is notified only when this side is slot 1.
-                if (index == 1) {
+                // InputGainSingle is notified only when this side's slot is the signal side's.
+                if (index == EffectiveSignalChannelSide.Index()) {
                     OnPropertyChanged("InputGainSingle");
                 }
             }
@@ -729,9 +730,12 @@ namespace Modules.VROAModule.ViewModels {
         }
         
         public override void Activate(bool loadDefault = true) {
-            // The microphone is set before the VU callbacks and the base activation.
-            m_audiometer.MicrophoneIndex = MicrophoneIndex;
-            if (m_audiometer.VuMeter != null) {
+            // The microphone is set before the VU callbacks and the base activation, when there
+            // is an audiometer.
+            if (m_audiometer != null) {
+                m_audiometer.MicrophoneIndex = MicrophoneIndex;
+            }
+            if (m_audiometer?.VuMeter != null) {
                 m_audiometer.VuMeter.RegisterCallback(InputType.Mic1, OnVuLevelChanged);
                 m_audiometer.VuMeter.RegisterCallback(InputType.Mic2, OnVuLevelChanged);
                 m_audiometer.VuMeter.RegisterCallback(InputType.External1, OnVuLevelChanged);

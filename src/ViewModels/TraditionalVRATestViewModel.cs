@@ -128,48 +128,49 @@ namespace Modules.VROAModule.ViewModels
             base.Activate(loadDefault);
 
             // Channel settings are grouped inside SuspendUpdate so the audiometer receives them as
-            // one batch rather than one change per property.
-            using (new SuspendUpdate(m_audiometer))
-            {
-                if (loadDefault)
+            // one batch rather than one change per property; without an audiometer there are none.
+            if (m_audiometer != null)
+                using (new SuspendUpdate(m_audiometer))
                 {
-                    SignalType                               = VRACommonSettings.DefaultSignalType;
-                    Level                                    = AudiometryGeneralSettings.DefaultLevel;
-                    PulseType                                = VRACommonSettings.DefaultPulseType;
+                    if (loadDefault)
+                    {
+                        SignalType                               = VRACommonSettings.DefaultSignalType;
+                        Level                                    = AudiometryGeneralSettings.DefaultLevel;
+                        PulseType                                = VRACommonSettings.DefaultPulseType;
+                    }
+
+                    // Manual mode is set on the device before the test audio mode and the channel
+                    // values are applied.
+                    m_audiometer.AudioMode = AudioMode.Manual;
+                    AudioMode              = VRACommonSettings.TestAudioMode.ToAudioMode(OutputType);
+                    // The handler is attached before the channel values are written, so later writes
+                    // such as Level reach the auto-record logic. Deactivate detaches it again to keep
+                    // it from being attached twice.
+                    SignalChannel.PropertyChanged += OnMainChannelPropertyChanged; 
+                    SignalChannel.IsSignalPresented = m_isSignalPresented;
+                    SignalChannel.PulseType         = m_pulseType;
+                    SignalChannel.OutputChannel     = m_outputsViewModel.CreateOutputChannel(m_audViewModel.Earside);
+                    SignalChannel.SignalType        = m_signalType;
+                    SignalChannel.Frequency         = m_frequency;
+                    SignalChannel.Level             = m_level;
+
+                    if (IsMaskingSupported)
+                    {
+                        MaskingChannel.PropertyChanged += OnMaskingChannelPropertyChanged;
+                        MaskingChannel.SignalType      = m_maskingSignalType;
+                        MaskingChannel.Frequency       = m_frequency;
+                        MaskingChannel.Level           = m_level2;
+                        // Masking is always continuous, whatever pulse type the test signal uses.
+                        MaskingChannel.PulseType       = PulseType.Continuous;
+                        MaskingChannel.IsSignalPresented = m_isMaskingPresented; 
+                    }
+
+                    UpdateMaskingEarside();
+                    SetPulseTiming();
+
+                    m_audiometer.WarbleModulationFrequency = AudiometryGeneralSettings.WarbleModulationFrequency;
+                    m_audiometer.WarbleDeviationPercent    = AudiometryGeneralSettings.WarbleDeviationPercent;
                 }
-
-                // Manual mode is set on the device before the test audio mode and the channel
-                // values are applied.
-                m_audiometer.AudioMode = AudioMode.Manual;
-                AudioMode              = VRACommonSettings.TestAudioMode.ToAudioMode(OutputType);
-                // The handler is attached before the channel values are written, so later writes
-                // such as Level reach the auto-record logic. Deactivate detaches it again to keep
-                // it from being attached twice.
-                SignalChannel.PropertyChanged += OnMainChannelPropertyChanged; 
-                SignalChannel.IsSignalPresented = m_isSignalPresented;
-                SignalChannel.PulseType         = m_pulseType;
-                SignalChannel.OutputChannel     = m_outputsViewModel.CreateOutputChannel(m_audViewModel.Earside);
-                SignalChannel.SignalType        = m_signalType;
-                SignalChannel.Frequency         = m_frequency;
-                SignalChannel.Level             = m_level;
-
-                if (IsMaskingSupported)
-                {
-                    MaskingChannel.PropertyChanged += OnMaskingChannelPropertyChanged;
-                    MaskingChannel.SignalType      = m_maskingSignalType;
-                    MaskingChannel.Frequency       = m_frequency;
-                    MaskingChannel.Level           = m_level2;
-                    // Masking is always continuous, whatever pulse type the test signal uses.
-                    MaskingChannel.PulseType       = PulseType.Continuous;
-                    MaskingChannel.IsSignalPresented = m_isMaskingPresented; 
-                }
-
-                UpdateMaskingEarside();
-                SetPulseTiming();
-
-                m_audiometer.WarbleModulationFrequency = AudiometryGeneralSettings.WarbleModulationFrequency;
-                m_audiometer.WarbleDeviationPercent    = AudiometryGeneralSettings.WarbleDeviationPercent;
-            }
 
             // The playlist is loaded only after base activation, and the reward timer is created
             // last so that PresentReward and StopReward always find a timer while the test is
@@ -189,10 +190,11 @@ namespace Modules.VROAModule.ViewModels
             VROASettings.PropertyChanged                                      -= OnVROASettingsPropertyChanged;
             VRACommonSettings.PropertyChanged                                 -= OnVROASettingsPropertyChanged;
             PlaylistManager.Reset();
-            // The Tick handler is detached and the timer dropped, so Activate builds a fresh timer
-            // through SetRewardTimer and the handler is never attached twice.
+            // The timer is stopped, its Tick handler detached and the timer dropped, so Activate
+            // builds a fresh timer through SetRewardTimer and the handler is never attached twice.
             if (m_rewardLengthTimer != null)
             {
+                m_rewardLengthTimer.Stop();
                 m_rewardLengthTimer.Tick -= OnRewardLengthTimerTick;
                 m_rewardLengthTimer                                           = null;
             }
@@ -565,7 +567,7 @@ namespace Modules.VROAModule.ViewModels
                 // Remote screens get only the file name and the reward length. The remote side is
                 // expected to hold the same files and time the reward itself, so no local timer is
                 // started here and the playlist advances at once.
-                RemoteServer?.ShowReward(screenSide, Path.GetFileName(PlaylistManager.SelectedPath.LocalPath),
+                RemoteServer?.ShowReward(screenSide, Path.GetFileName(PlaylistManager.SelectedPath?.LocalPath),
                     VROASettings.RewardLength);
                 NextReward();
             }

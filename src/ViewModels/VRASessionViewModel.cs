@@ -82,14 +82,14 @@ namespace Modules.VROAModule.ViewModels
             if (agrs.Action == NotifyCollectionChangedAction.Reset)
             {
                 m_curves.Clear();
-                // Rebuilds from the entry of the test the constructor used, and always in gray, so
-                // any OverrideColor set earlier is not applied to the new curves.
+                // Rebuilds from the entry of the test the constructor used, in the OverrideColor when
+                // one is set and otherwise in gray.
                 IEnumerable<AudiometryCurveData> audiometry = (IEnumerable<AudiometryCurveData>)m_session.FirstOrDefault(n => n.TestId ==  m_testId);
                 if (audiometry != null)
                 {
                     foreach (AudiometryCurveData curve in audiometry)
                     {
-                        m_curves.Add(new AudiogramLegendViewModel(new AudiogramCurveViewModel(curve, m_audSettings, null) { Color = Colors.Gray }, null));
+                        m_curves.Add(new AudiogramLegendViewModel(new AudiogramCurveViewModel(curve, m_audSettings, null) { Color = m_overrideColor ?? Colors.Gray }, null));
                     }
                 }
                 // The list instance stays the same, so bindings are told by name to re-read it.

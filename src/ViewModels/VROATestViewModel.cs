@@ -62,6 +62,17 @@ namespace Modules.VROAModule.ViewModels
             ClearLogCommand = new Command(() => { (TestLog)?.Clear(); });
 
             m_portNumber = VRACommonSettings.PortNumber;
+
+            // Each timer's handler is attached once; a reward or a stimulus only starts it again.
+            m_rewardLengthTimer.Tick += (o, args) =>
+            {
+                m_rewardLengthTimer.Stop();
+                StopVideo();
+            };
+            m_responseWindow.Tick += (o, args) =>
+            {
+                m_responseWindow.Stop();
+            };
         }
 
         #endregion
@@ -163,36 +174,37 @@ namespace Modules.VROAModule.ViewModels
             base.Activate(loadDefault);
 
             // Updates are suspended so the channel settings below reach the audiometer as one
-            // change.
-            using (new SuspendUpdate(m_audiometer))
-            {
-                if (loadDefault)
+            // change; without an audiometer there are none.
+            if (m_audiometer != null)
+                using (new SuspendUpdate(m_audiometer))
                 {
-                    SignalType = VRACommonSettings.DefaultSignalType;
-                    Level = AudiometryGeneralSettings.DefaultLevel;
-                    PulseType = VRACommonSettings.DefaultPulseType;
+                    if (loadDefault)
+                    {
+                        SignalType = VRACommonSettings.DefaultSignalType;
+                        Level = AudiometryGeneralSettings.DefaultLevel;
+                        PulseType = VRACommonSettings.DefaultPulseType;
+                    }
+
+                    // The device is set to air before the view-level AudioMode is derived from the
+                    // test settings and the output type.
+                    m_audiometer.AudioMode = AudioMode.Air;
+                    AudioMode = VRACommonSettings.TestAudioMode.ToAudioMode(OutputType);
+
+                    // Subscribed before the channel values are set so that output and signal type
+                    // changes update the external application's transducer and maximum levels.
+                    SignalChannel.PropertyChanged += OnMainChannelPropertyChanged;
+
+                    SignalChannel.IsSignalPresented = m_isSignalPresented;
+                    SignalChannel.PulseType = m_pulseType;
+                    SignalChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(m_audViewModel.Earside);
+                    SignalChannel.SignalType = m_signalType;
+                    SignalChannel.Frequency = m_frequency;
+                    SignalChannel.Level = m_level;
+                    SetPulseTiming();
+
+                    m_audiometer.WarbleModulationFrequency = AudiometryGeneralSettings.WarbleModulationFrequency;
+                    m_audiometer.WarbleDeviationPercent = AudiometryGeneralSettings.WarbleDeviationPercent;
                 }
-
-                // The device is set to air before the view-level AudioMode is derived from the
-                // test settings and the output type.
-                m_audiometer.AudioMode = AudioMode.Air;
-                AudioMode = VRACommonSettings.TestAudioMode.ToAudioMode(OutputType);
-
-                // Subscribed before the channel values are set so that output and signal type
-                // changes update the external application's transducer and maximum levels.
-                SignalChannel.PropertyChanged += OnMainChannelPropertyChanged;
-
-                SignalChannel.IsSignalPresented = m_isSignalPresented;
-                SignalChannel.PulseType = m_pulseType;
-                SignalChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(m_audViewModel.Earside);
-                SignalChannel.SignalType = m_signalType;
-                SignalChannel.Frequency = m_frequency;
-                SignalChannel.Level = m_level;
-                SetPulseTiming();
-
-                m_audiometer.WarbleModulationFrequency = AudiometryGeneralSettings.WarbleModulationFrequency;
-                m_audiometer.WarbleDeviationPercent = AudiometryGeneralSettings.WarbleDeviationPercent;
-            }
 
             PlaylistManager.Load();
             PlaylistManager.PropertyChanged += OnVRAPlaylistManagerPropertyChanged;
@@ -323,6 +335,12 @@ namespace Modules.VROAModule.ViewModels
         /// </summary>
         private void UpdateVROAMaxLevels()
         {
+            // Without an audiometer there are no levels to send.
+            if (SignalChannel == null)
+            {
+                return;
+            }
+
             int[] m_maxlevel =new int[m_frequencies.Count()];
             for (int i = 0; i < m_frequencies.Count(); i++)
             {
@@ -334,7 +352,7 @@ namespace Modules.VROAModule.ViewModels
 
         private void UpdateVROATransducerType()
         {
-            if (SignalChannel.OutputChannel?.Transducer != null)
+            if (SignalChannel?.OutputChannel?.Transducer != null)
             {
                 m_vroaWrapper.TransducerType = ConvertAUDTransducerTypeToVROATransducerType(SignalChannel.OutputChannel?.Transducer);
 
@@ -420,6 +438,11 @@ namespace Modules.VROAModule.ViewModels
                 m_vroaWrapper.QuitTest();
             }
 
+            // Durations arrive in milliseconds and are stored as whole seconds by integer
+            // division, so 2500 ms becomes 2 and anything under 1000 ms becomes 0. They are
+            // stored before StartSignal, which times the tone by this length.
+            VROASettings.StimulusLength = msDuration / 1000;
+
             using (new SuspendUpdate(m_audiometer))
             {
                 // In conditioning mode the stimulus is applied to the requested side, even with a free field transducer
@@ -451,9 +474,6 @@ namespace Modules.VROAModule.ViewModels
                 StartSignal();
             }
 
-            // Durations arrive in milliseconds and are stored as whole seconds by integer
-            // division, so 2500 ms becomes 2 and anything under 1000 ms becomes 0.
-            VROASettings.StimulusLength = msDuration / 1000;
             base.Test(true);
         }
 
@@ -495,19 +515,13 @@ namespace Modules.VROAModule.ViewModels
                     PlayVideo(screenSide.ToScreenSide());
                     // The interval uses the length taken from this event's duration.
                     m_rewardLengthTimer.Interval = TimeSpan.FromSeconds(m_rewardLength);
-                    m_rewardLengthTimer.Tick += (o, args) =>
-                    {
-                        m_rewardLengthTimer.Stop();
-                        StopVideo();
-                    };
-
                     m_rewardLengthTimer.Start();
                 });
 
             }
             else
             {
-                RemoteServer?.ShowReward(screenSide.ToScreenSide(), Path.GetFileName(PlaylistManager.SelectedPath.LocalPath), m_rewardLength);
+                RemoteServer?.ShowReward(screenSide.ToScreenSide(), Path.GetFileName(PlaylistManager.SelectedPath?.LocalPath), m_rewardLength);
             }
         }
         
@@ -768,10 +782,6 @@ namespace Modules.VROAModule.ViewModels
             }
 
             IsSignalStarted = false;
-            m_responseWindow.Tick += (o, args) =>
-            {
-                m_responseWindow.Stop();
-            };
             SignalChannel.IsSignalPresented = false;
         }
 
@@ -791,21 +801,15 @@ namespace Modules.VROAModule.ViewModels
 
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    // Uses the configured reward length, not the duration sent with the last
-                    // reward event.
-                    m_rewardLengthTimer.Interval = TimeSpan.FromSeconds(VROASettings.RewardLength);
-                    m_rewardLengthTimer.Tick += (o, args) =>
-                    {
-                        m_rewardLengthTimer.Stop();
-                        StopVideo();
-                    };
-
+                    // Uses the duration sent with the last reward event, or the configured reward
+                    // length until one is sent.
+                    m_rewardLengthTimer.Interval = TimeSpan.FromSeconds(m_rewardLength);
                     m_rewardLengthTimer.Start();
                 });
             }
             else
             {
-                RemoteServer?.ShowReward(ScreenFromEarside(Earside.PlaySound), Path.GetFileName(PlaylistManager.SelectedPath.LocalPath), VROASettings.RewardLength);
+                RemoteServer?.ShowReward(ScreenFromEarside(Earside.PlaySound), Path.GetFileName(PlaylistManager.SelectedPath?.LocalPath), m_rewardLength);
             }
         }
 

@@ -187,12 +187,12 @@ namespace Modules.VROAModule.ViewModels
             switch (args.PropertyName)
             {
                 case nameof(VRACommonSettings.IsLocalPresentation):
-                    // Writes the field directly instead of the RemoteServer property, so no change
-                    // notification is raised for RemoteServer here.
+                    // Goes through the RemoteServer property, so the old server's handler is
+                    // detached and the server and IsRemoteClientConnected are raised.
                     if (VRACommonSettings.IsLocalPresentation)
                     {
-                        m_remoteServer?.StopServer();
-                        m_remoteServer = null;
+                        RemoteServer?.StopServer();
+                        RemoteServer = null;
                         m_ipBroadcaster?.Stop();
                         m_ipBroadcaster = null;
                     }
@@ -235,7 +235,14 @@ namespace Modules.VROAModule.ViewModels
         {
             get { return m_remoteServer; }
             // SetProperty is passed a handler, used to track ClientCount on the current server.
-            set { SetProperty(value, ref m_remoteServer, OnVRARemoteServerPropertyChanged); }
+            // IsRemoteClientConnected depends on the server, so it is raised with it.
+            set
+            {
+                if (SetProperty(value, ref m_remoteServer, OnVRARemoteServerPropertyChanged))
+                {
+                    OnPropertyChanged(nameof(IsRemoteClientConnected));
+                }
+            }
         }
         
         /// <summary>

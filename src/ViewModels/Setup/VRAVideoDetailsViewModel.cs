@@ -39,6 +39,9 @@ namespace Modules.VROAModule.ViewModels.Setup
                 // Throws when editReward is not found in the list, so a reward being edited must
                 // come from that same list.
                 m_reward = m_allVideoRewards.First(r => r.Equals(editReward));
+                // The entry is edited in place, so its values are kept for an edit that is cancelled.
+                m_originalName = m_reward.RewardVideoName;
+                m_originalPathUri = m_reward.RewardVideoPathUri;
             }
             else
             {
@@ -57,6 +60,8 @@ namespace Modules.VROAModule.ViewModels.Setup
 
         private RewardVideoDTO m_reward;
         private IList<RewardVideoDTO> m_allVideoRewards;
+        private string m_originalName;
+        private Uri m_originalPathUri;
 
         public bool IsNew { get; }
 
@@ -93,6 +98,12 @@ namespace Modules.VROAModule.ViewModels.Setup
                 {
                     VRAPlaylistManager.ChangeReward(m_reward);
                 }
+            }
+            else if (!IsNew)
+            {
+                // A cancelled edit leaves the library entry as it was.
+                m_reward.RewardVideoName = m_originalName;
+                m_reward.RewardVideoPathUri = m_originalPathUri;
             }
 
             base.Close(buttonType);
