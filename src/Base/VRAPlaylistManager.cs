@@ -353,10 +353,10 @@ namespace Modules.VROAModule.Base
 		{
 			// May return null when the folder is missing, and the loop below does not check for
 			// that.
-			var redRewards = LoadRewardTitles(); // No file size: we're not doing anything with it
+			var rewards = LoadRewardTitles(); // No file size: we're not doing anything with it
 			var defaultPlaylist = new VRAPlaylist { PlaylistName = "Default" };
 
-			foreach (var reward in redRewards)
+			foreach (var reward in rewards)
 			{
 				if (!reward.RewardVideoPathUri.IsFile || File.Exists(reward.RewardVideoPathUri.LocalPath))
 				{

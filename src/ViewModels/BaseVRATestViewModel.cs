@@ -479,7 +479,7 @@ namespace Modules.VROAModule.ViewModels {
         protected override void SetOutputsViewModel() {
             if (OutputsViewModel == null) {
                 OutputsViewModel = m_audViewModel.OutputsViewModel;
-                OutputsViewModel.OutputSetupCommand = new Command(() => { OutputSetupShowMesage(); });
+                OutputsViewModel.OutputSetupCommand = new Command(() => { OutputSetupShowMessage(); });
             }
         }
 
@@ -487,7 +487,7 @@ namespace Modules.VROAModule.ViewModels {
             MaskingOutputsViewModel = new OutputsViewModel(m_audSettings.GeneralAudSettings.TransducerSettings, VROAViewModel, null);
             MaskingOutputsViewModel.SelectedOutputViewModel = MaskingOutputsViewModel.AvailableOutputs.FirstOrDefault(
                                           n => n.OutputType == AudiometryGeneralSettings.DefaultOutputType) ?? MaskingOutputsViewModel.AvailableOutputs.FirstOrDefault();
-            MaskingOutputsViewModel.OutputSetupCommand = new Command(() => { OutputSetupShowMesage(); });
+            MaskingOutputsViewModel.OutputSetupCommand = new Command(() => { OutputSetupShowMessage(); });
         }
 
         protected override void UpdateOutputType(OutputType type) {
@@ -516,7 +516,7 @@ namespace Modules.VROAModule.ViewModels {
             OnPropertyChanged("VRASessionViewModels");
         }
 
-        protected virtual void LoadVRASessions(TestId testId, Action<ISession> ViewLog) {
+        protected virtual void LoadVRASessions(TestId testId, Action<ISession> viewLog) {
             // Only the check and the creation of the list are locked. The list is filled outside
             // the lock, so a concurrent reader can see it part-filled.
             lock (this) {
@@ -539,7 +539,7 @@ namespace Modules.VROAModule.ViewModels {
             foreach (var session in m_moduleController.Database.SelectedClient.Sessions
                          .Where(s => s.ModuleId == ModuleId.VRA && s.Any(d => d.TestId == testId) && ((IEnumerable<AudiometryCurveData>)s.First(d => d.TestId == testId)).Any())
                          .OrderByDescending(n => n.CreationDate)) {
-                var vraSessionViewModel = new VRASessionViewModel(session, AudSettings, testId, ViewLog) {OverrideColor = m_overlayColors[i]};
+                var vraSessionViewModel = new VRASessionViewModel(session, AudSettings, testId, viewLog) {OverrideColor = m_overlayColors[i]};
                 vraSessionViewModel.PropertyChanged += OnOverlayVRASessionViewModelPropertyChanged;
                 m_vraSessionViewModels.Add(vraSessionViewModel);
                 // The overlay colours repeat in a cycle. For example, with 4 colours the fifth
@@ -554,7 +554,7 @@ namespace Modules.VROAModule.ViewModels {
         protected virtual void ResetWrapper() {
         }
 
-        private void OutputSetupShowMesage() {
+        private void OutputSetupShowMessage() {
             SuiteProps.InfoMessageBox(VRAResources.VRASelectTransducerMessage);
         }
 
@@ -615,8 +615,8 @@ namespace Modules.VROAModule.ViewModels {
             }
         }
 
-        protected void OnMaskingChannelPropertyChanged(object sender, PropertyChangedEventArgs agrs) {
-            switch (agrs.PropertyName) {
+        protected void OnMaskingChannelPropertyChanged(object sender, PropertyChangedEventArgs args) {
+            switch (args.PropertyName) {
                 case "Level":
                     m_level2 = ToIntLevel(MaskingChannel.Level);
                     OnPropertyChanged("Level2");
@@ -645,8 +645,8 @@ namespace Modules.VROAModule.ViewModels {
             }
         }
 
-        protected virtual void OnMainChannelPropertyChanged(object sender, PropertyChangedEventArgs agrs) {
-            switch (agrs.PropertyName) {
+        protected virtual void OnMainChannelPropertyChanged(object sender, PropertyChangedEventArgs args) {
+            switch (args.PropertyName) {
                 case "Frequency":
                     m_frequency = SignalChannel.Frequency;
                     OnPropertyChanged("Frequency");

@@ -340,9 +340,9 @@ namespace Modules.VROAModule.ViewModels
             }
         }
 
-        protected override void OnMainChannelPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        protected override void OnMainChannelPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            switch (agrs.PropertyName)
+            switch (args.PropertyName)
             {
                 case nameof(SignalChannel.Level):
                     // With AutoRecord on, every level change while the tone is presented stores a
@@ -369,7 +369,7 @@ namespace Modules.VROAModule.ViewModels
 
             }
             
-            base.OnMainChannelPropertyChanged(sender, agrs);
+            base.OnMainChannelPropertyChanged(sender, args);
         }
 
         protected override void OnVROASettingsPropertyChanged(object sender,

@@ -77,9 +77,9 @@ namespace Modules.VROAModule.ViewModels
         /// Only a Reset rebuilds the curves; Add, Remove and Replace notifications leave the list
         /// as it was.
         /// </summary>
-        private void OnSessionCollectionChanged(object sender, NotifyCollectionChangedEventArgs agrs)
+        private void OnSessionCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
         {
-            if (agrs.Action == NotifyCollectionChangedAction.Reset)
+            if (args.Action == NotifyCollectionChangedAction.Reset)
             {
                 m_curves.Clear();
                 // Rebuilds from the entry of the test the constructor used, in the OverrideColor when

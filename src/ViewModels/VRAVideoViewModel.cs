@@ -92,12 +92,12 @@ namespace Modules.VROAModule.ViewModels
 
         #endregion
 
-        private Brush m_IsRecordingBackground;
+        private Brush m_isRecordingBackground;
 
         public Brush IsRecordingBackground
         {
-            get => m_IsRecordingBackground;
-            set => SetProperty(value, ref m_IsRecordingBackground);
+            get => m_isRecordingBackground;
+            set => SetProperty(value, ref m_isRecordingBackground);
         }
         private bool m_showWdmProps;
         public bool ShowWdmProps
@@ -321,12 +321,12 @@ namespace Modules.VROAModule.ViewModels
             m_wdmHwndHost.EWindowCreated += OnVoHwndCreated;
         }
 
-        protected void OnVoHwndCreated(bool Created, nint hWnd, nint hParentWnd)
+        protected void OnVoHwndCreated(bool created, nint hWnd, nint hParentWnd)
         {
             // The handler detaches after its first call, so only the first window creation or
             // failure opens or closes the device.
             m_wdmHwndHost.EWindowCreated -= OnVoHwndCreated;
-            if (Created)
+            if (created)
             {
                 OpenWdmDevice();
             }

@@ -45,7 +45,7 @@ namespace Modules.VROAModule.ViewModels
         private readonly Modules.VROA.VROAWrapper.VROAWrapper m_vroaWrapper;
         private bool                             m_isDeviceConnected;
         private IObservableCollection<string>    m_testLog = new AsyncObservableCollection<string>();
-        private TestModeEntry                   m_TestMode;
+        private TestModeEntry                   m_testMode;
         private bool                             m_isSignalStarted;
         private ushort                           m_portNumber;
         private readonly int[]                   m_frequencies = { 250, 500, 1000, 1500, 2000, 3000, 4000, 8000 };
@@ -262,8 +262,8 @@ namespace Modules.VROAModule.ViewModels
 
         public TestModeEntry TestMode
         {
-            get => m_TestMode;
-            set => SetProperty(value, ref m_TestMode);
+            get => m_testMode;
+            set => SetProperty(value, ref m_testMode);
         }    
 
         public override bool ShowLevel2 => false;
@@ -341,13 +341,13 @@ namespace Modules.VROAModule.ViewModels
                 return;
             }
 
-            int[] m_maxlevel =new int[m_frequencies.Count()];
+            int[] maxLevels = new int[m_frequencies.Count()];
             for (int i = 0; i < m_frequencies.Count(); i++)
             {
-                m_maxlevel[i] = RoundLevel((int)SignalChannel.GetMaxLevel(m_frequencies[i], SignalType.Continuous), SignalChannel);
+                maxLevels[i] = RoundLevel((int)SignalChannel.GetMaxLevel(m_frequencies[i], SignalType.Continuous), SignalChannel);
                
             }
-            m_vroaWrapper.MaxTestLevels = m_maxlevel;
+            m_vroaWrapper.MaxTestLevels = maxLevels;
         }
 
         private void UpdateVROATransducerType()
@@ -864,13 +864,13 @@ namespace Modules.VROAModule.ViewModels
                 UpdateVROATransducerType();
 
                 // All 16 frequency slots are offered to the external application.
-                bool[] f = new bool[16];
+                bool[] availableFrequencies = new bool[16];
                 for (int i = 0; i < 16; i++)
                 {
-                    f[i] = true;
+                    availableFrequencies[i] = true;
                 }
 
-                m_vroaWrapper.AvailableTestFrequencies = f;
+                m_vroaWrapper.AvailableTestFrequencies = availableFrequencies;
                 if (PlaylistManager.SelectedPlaylist != null)
                     m_vroaWrapper.RewardsTitles = String.Join(", ", PlaylistManager.SelectedPlaylist.RewardVideos.Select(item => item.RewardVideoName));
                 m_vroaWrapper.PatientStatus = true;
@@ -1014,9 +1014,9 @@ namespace Modules.VROAModule.ViewModels
             NALVROASetup();
         }
 
-        protected override void OnMainChannelPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        protected override void OnMainChannelPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            switch (agrs.PropertyName)
+            switch (args.PropertyName)
             {
                 // Maximum levels are resent when the signal type changes and the transducer when
                 // the output changes, before the base class handles the change.
@@ -1028,7 +1028,7 @@ namespace Modules.VROAModule.ViewModels
                     break;
             }
 
-            base.OnMainChannelPropertyChanged(sender, agrs);
+            base.OnMainChannelPropertyChanged(sender, args);
         }
 
         protected override void OnVROASettingsPropertyChanged(object sender, PropertyChangedEventArgs e)

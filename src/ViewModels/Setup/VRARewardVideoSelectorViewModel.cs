@@ -61,10 +61,10 @@ namespace Modules.VROAModule.ViewModels.Setup
         {
             // If any video is ticked, all are cleared; only when none are ticked are all selected.
             // With mixed selection, one click therefore clears everything.
-            var selectedCount = RewardVideos.Any(x => x.IsSelected);
+            var anySelected = RewardVideos.Any(x => x.IsSelected);
             foreach (var videoReward in RewardVideos)
             {
-                videoReward.IsSelected = !selectedCount;
+                videoReward.IsSelected = !anySelected;
             }
         }
 
