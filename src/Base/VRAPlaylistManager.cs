@@ -311,7 +311,7 @@ namespace Modules.VROAModule.Base
 				// The display name comes from <video>.mp4.txt, for example clip.mp4 uses
 				// clip.mp4.txt. If that file is missing, empty or unreadable, the name falls back
 				// to the file name without its extension, here clip.
-				var displayName = (string)null;
+				string displayName = null;
 				try
 				{
 					var txtfile = Path.Combine(dir, rvPath + ".txt");

@@ -34,8 +34,6 @@ using System.Timers;
 using Common.Interfaces.Core.Aud;
 using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.Audiogram;
 
-using Region = Common.Localization.Properties.VRAResources;
-
 namespace Modules.VROAModule.ViewModels
 {
     internal class VROATestViewModel : BaseVRATestViewModel
@@ -459,7 +457,7 @@ namespace Modules.VROAModule.ViewModels
                     // was requested.
                     if (SignalChannel.OutputChannel?.Transducer.Type == TransducerType.FF && VRACommonSettings.FFBinaural)
                     {
-                        Earside = (Earside)Common.Interfaces.Enums.Earside.Binaural;
+                        Earside = Earside.Binaural;
                     }
                     else
                     {
@@ -634,7 +632,7 @@ namespace Modules.VROAModule.ViewModels
                     {
                         Frequency = frequency,
                         Level = level,
-                        MaskingLevel = masking ? (int?)Level2 : null,
+                        MaskingLevel = masking ? Level2 : null,
                         Status = status
                     };
                     audiogram.Add(point);
@@ -645,7 +643,7 @@ namespace Modules.VROAModule.ViewModels
                     // unmasked threshold instead of replacing the shown one.
                     if (masking || AudiometryViewSettings.ShowUnmaskedPoints)
                     {
-                        point.SetThreshold(level, status, masking ? (int?)Level2 : null);
+                        point.SetThreshold(level, status, masking ? Level2 : null);
                     }
                     else
                     {

@@ -304,9 +304,7 @@ namespace Modules.VROAModule.ViewModels
         protected override ISetup GenerateGeneralSetup()
         {
             // Creates the setup view model once and returns the same instance afterwards.
-            var setup = m_setupViewModel;
-            
-            if (setup == null)
+            if (m_setupViewModel == null)
             {
                 m_setupViewModel = new VROASetupViewModel(this);
             }
