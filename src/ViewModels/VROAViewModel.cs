@@ -191,10 +191,7 @@ namespace Modules.VROAModule.ViewModels
                     // detached and the server and IsRemoteClientConnected are raised.
                     if (VRACommonSettings.IsLocalPresentation)
                     {
-                        RemoteServer?.StopServer();
-                        RemoteServer = null;
-                        m_ipBroadcaster?.Stop();
-                        m_ipBroadcaster = null;
+                        StopRemoteServer();
                     }
                     else
                     {
